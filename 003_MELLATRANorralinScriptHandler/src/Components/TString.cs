@@ -1,0 +1,21 @@
+/*
+ * Pairs a script string with its number; ToString prints the number in hex padded to four
+ * characters, so 26 prints as "  1a".
+ */
+namespace MELLATRA.NorralinScriptHandler.Components
+{
+    public class TString
+    {
+        public string Value { get; set; }
+        public int StringNo { get; set; }
+
+
+        public override string ToString()
+        {
+            string s;
+            var value = Value;
+            s = $"{StringNo,4:x} {value}";
+            return s;
+        }
+    }
+}
