@@ -10,5 +10,6 @@ namespace MELLATRA.NorralinScriptHandler.Components
         WORD,
         BUFFER,
         NO_LABEL,
+        BIT,
     };
 }

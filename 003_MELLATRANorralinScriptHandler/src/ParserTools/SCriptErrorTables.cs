@@ -57,6 +57,7 @@ namespace MELLATRA.NorralinScriptHandler.ParserTools
             _errors[ScriptErrorTypeEnum.WRONG_ELSE_COMMAND]             = "line {0} - Error else command ";
             _errors[ScriptErrorTypeEnum.WRONG_ELSEIF_COMMAND]           = "line {0} - Error elseif command ";
             _errors[ScriptErrorTypeEnum.WRONG_ENDWHILE_COMMAND]         = "line {0} - Error endwhile command ";
+            _errors[ScriptErrorTypeEnum.ERROR_PARSING]                  = "line {0} - Error parsing ";
         }
 
 

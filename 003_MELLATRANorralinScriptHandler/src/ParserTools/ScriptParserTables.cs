@@ -6,6 +6,7 @@
  * before InitializeTables fills them, commands first and errors second. Nothing in the class
  * changes either table after construction.
  */
+using MELLATRA.Business;
 using MELLATRA.NorralinScriptHandler.Components;
 using MELLATRA.NorralinScriptHandler.Models;
 using System.Collections.Generic;
@@ -18,6 +19,24 @@ namespace MELLATRA.NorralinScriptHandler.ParserTools
     /// </summary>
     public class ScriptParserTables
     {
+        /// <summary>
+        /// IDs of the packets the board sends while a script runs: each is the opcode of the
+        /// script command that makes the board send it, and a name that CommandSentToPE0003 has
+        /// too takes its number from there.
+        /// </summary>
+        public enum CMDASCISCRIPTMSG
+        {
+            MSGFILEOPENR        = 3,
+            MSGFILEOPENW        = 4,
+            MSGDISPLAY          = 7,
+            MSGDIALOGBOX        = (int)CommandSentToPE0003.MSGDIALOGBOX,
+            MSGCLEARDISPLAY     = (int)CommandSentToPE0003.MSGCLEARDISPLAY,
+            MSGSCRIPTFINISHED   = (int)CommandSentToPE0003.MSGSCRIPTFINISHED,
+            DIALOGYESNO         = (int)CommandSentToPE0003.DIALOGYESNO,
+            DIALOGENTRY         = (int)CommandSentToPE0003.DIALOGENTRY,
+            MSGSCRIPTERROR      = (int)CommandSentToPE0003.MSGSCRIPTERROR,
+        }
+
 
         /// <summary>
         /// Keyed by the command word as written in a script. In every entry the key equals the name
