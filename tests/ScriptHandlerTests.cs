@@ -134,5 +134,27 @@ namespace MELLATRA.Tests
             Assert.Equal(new[] { "\r\nError Invalid jump destination at line 12", "Script aborted..." }, Console());
             Assert.Contains(_board.Frames, f => f[0] == (byte)CommandSentToPE0003.MSGSTOP);
         }
+
+        [Fact]
+        public void StoreAndCloseShipsWriteTheValuesToTheScriptsOutputFile()
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName());
+            System.IO.Directory.CreateDirectory(dir);
+            string file = System.IO.Path.Combine(dir, "out.bin");
+            byte[] storeMany = new byte[2 + 255];
+            storeMany[0] = 126;
+            storeMany[1] = (byte)CommandSentToPE0003.MSGSTOREMANY;
+            new byte[] { 2, 0xBE, 0xEF, 0x01, 0x02 }.CopyTo(storeMany, 2);
+
+            Run(new[] { "\tfopenw \"" + file + "\"" },
+                new byte[] { 126, 4, 0, 0, 0, 0, 0 },
+                new byte[] { 126, (byte)CommandSentToPE0003.MSGSTORE, 1, 0x00, 0xAB },
+                new byte[] { 126, (byte)CommandSentToPE0003.MSGSTORE, 2, 0x12, 0x34 },
+                storeMany,
+                new byte[] { 126, (byte)CommandSentToPE0003.MSGFILECLOSE });
+
+            Assert.Equal(new byte[] { 0xAB, 0x12, 0x34, 0xBE, 0xEF, 0x01, 0x02 }, System.IO.File.ReadAllBytes(file));
+            Assert.Contains("Script finished", Console());
+        }
     }
 }

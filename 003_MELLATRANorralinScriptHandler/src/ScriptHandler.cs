@@ -860,16 +860,30 @@ namespace MELLATRA.NorralinScriptHandler
         {
         }
 
+        /// <summary>
+        /// Writes one value to the open file: packetBuffer[2] is its size in bytes (1 or 2) and
+        /// nValue the value.
+        /// </summary>
         private void RunPacketStore(byte[] packetBuffer, int nValue)
         {
+            _fileController.Write((ushort)nValue, packetBuffer[2]);
         }
 
         private void RunPacketFileClose(byte[] packetBuffer, int nValue)
         {
+            _fileController.Close();
         }
 
+        /// <summary>
+        /// packetBuffer[2] counts the big-endian 16-bit values that follow from index 3 (at most
+        /// 127); each is written as a 2-byte value.
+        /// </summary>
         private void RunPacketStoreMany(byte[] packetBuffer, int nValue)
         {
+            for (int i = 0; i < packetBuffer[2]; i++)
+            {
+                _fileController.Write((ushort)((packetBuffer[3 + 2 * i] << 8) | packetBuffer[4 + 2 * i]), 2);
+            }
         }
 
         // device action

@@ -127,6 +127,10 @@ namespace MELLATRA.NorralinScriptHandler.Models
             if (_writeFile == null) return;
             if (Type == ScriptFileTypeEnum.BIN)
             {
+                // Big-endian like the rest of the protocol: a 2-byte value sends its high byte
+                // first, a 1-byte value only its low byte.
+                if (syze == 2) _writeFile.WriteByte((byte)(data >> 8));
+                _writeFile.WriteByte((byte)data);
             }
         }
 
