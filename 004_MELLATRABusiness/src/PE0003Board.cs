@@ -4,10 +4,13 @@
  * the answer's bytes. A call returns false when the frame cannot be written or no whole answer
  * arrives in time.
  */
+using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using FTD2XX_NET;
+using MELLATRA.Business.Models;
 
 namespace MELLATRA.Business
 {
@@ -28,6 +31,72 @@ namespace MELLATRA.Business
             byte[] answer;
             if (!Request(CommandSentToPE0003.MSGCHECKTRACE, new ushort[0], 1, out answer)) return false;
             hasTraceData = answer[0] != 0;
+            return true;
+        }
+
+        public bool WriteReg(byte address, byte data, byte port)
+        {
+            byte[] answer;
+            return Request(CommandSentToPE0003.MSGWRITEREG8, new ushort[] { port, address, data }, 0, out answer);
+        }
+
+        public bool WriteReg(byte address, UInt16 data, byte port)
+        {
+            byte[] answer;
+            return Request(CommandSentToPE0003.MSGWRITEREG16, new ushort[] { port, address, data }, 0, out answer);
+        }
+
+        public bool ReadReg(byte address, ref byte data, byte port)
+        {
+            byte[] answer;
+            if (!Request(CommandSentToPE0003.MSGREADREG8, new ushort[] { port, address }, 1, out answer)) return false;
+            data = answer[0];
+            return true;
+        }
+
+        public bool ReadReg(byte address, ref UInt16 data, byte port)
+        {
+            byte[] answer;
+            if (!Request(CommandSentToPE0003.MSGREADREG16, new ushort[] { port, address }, 2, out answer)) return false;
+            data = (UInt16)((answer[0] << 8) | answer[1]);
+            return true;
+        }
+
+        /// <summary>General reset of the CBus on the given port.</summary>
+        public bool GenReset(byte port)
+        {
+            byte[] answer;
+            return Request(CommandSentToPE0003.MSGGENRESET, new ushort[] { port }, 0, out answer);
+        }
+
+        /// <summary>
+        /// Reads size bytes of the trace buffer from startAddress. The board answers with the
+        /// number of bytes it has there, then those bytes as 8-byte records (see TTraceData), which
+        /// are added to traceData; a record's Id is its index in the trace buffer.
+        /// </summary>
+        public bool ReadTraceData(int startAddress, ushort size, ref List<TTraceData> traceData, ref int actualDataSize)
+        {
+            byte[] answer;
+            ushort[] words = new ushort[] { (ushort)(startAddress >> 16), (ushort)startAddress, size };
+            if (!Request(CommandSentToPE0003.MSGREADTRACE, words, 2, out answer)) return false;
+
+            byte[] records;
+            if (!ReadAnswer((answer[0] << 8) | answer[1], out records)) return false;
+            actualDataSize = records.Length;
+            for (int i = 0; i + TTraceData.SIZE <= records.Length; i += TTraceData.SIZE)
+            {
+                traceData.Add(new TTraceData
+                {
+                    Id = (startAddress + i) / TTraceData.SIZE,
+                    Timestamp = (ushort)((records[i] << 8) | records[i + 1]),
+                    CBus = records[i + 2],
+                    Device = records[i + 3],
+                    Address = records[i + 4],
+                    BytesPerAccess = (byte)(records[i + 5] & 0x7F),
+                    IsWrite = (records[i + 5] & 0x80) != 0,
+                    Data = (ushort)((records[i + 6] << 8) | records[i + 7]),
+                });
+            }
             return true;
         }
 

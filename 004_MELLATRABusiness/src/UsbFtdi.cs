@@ -2,13 +2,16 @@
  * The USB link to the PE0003 board: opens the board's FTDI device (the first one attached) and
  * moves bytes through FTDI's driver wrapper.
  */
-using System.Text;
 using FTD2XX_NET;
 
 namespace MELLATRA.Business
 {
     public class UsbFtdi
     {
+        /// <summary>Serial settings of the link once the firmware runs: 8 data bits, 1 stop bit, no parity.</summary>
+        private const uint DEFAULT_BAUD_RATE = 115200;
+        private const byte DATA_BITS_8 = 8, STOP_BITS_1 = 0, PARITY_NONE = 0;
+
         private FTDI _ftdi;
 
         public UsbFtdi()
@@ -37,6 +40,35 @@ namespace MELLATRA.Business
             uint written = 0;
             FTDI.FT_STATUS status = _ftdi.Write(buffer, count, ref written);
             if (status != FTDI.FT_STATUS.FT_OK || (all && written != count)) return UsbFtdiEnum.FTDI_FAILED;
+            return UsbFtdiEnum.FTDI_OK;
+        }
+
+        public FTDI.FT_STATUS Purge(uint mask)
+        {
+            return _ftdi.Purge(mask);
+        }
+
+        public FTDI.FT_STATUS Write(byte[] data, int count, ref uint written)
+        {
+            return _ftdi.Write(data, (uint)count, ref written);
+        }
+
+        public FTDI.FT_STATUS Read(out string text, uint count, ref uint read)
+        {
+            return _ftdi.Read(out text, count, ref read);
+        }
+
+        public UsbFtdiEnum ReadEEFTDIBuffer(byte[] buffer, ref uint size)
+        {
+            if (_ftdi.EEReadUserArea(buffer, ref size) != FTDI.FT_STATUS.FT_OK) return UsbFtdiEnum.FTDI_FAILED;
+            return UsbFtdiEnum.SUCCESS;
+        }
+
+        public UsbFtdiEnum SetPortDefaultSetting()
+        {
+            if (_ftdi.SetBaudRate(DEFAULT_BAUD_RATE) != FTDI.FT_STATUS.FT_OK
+                || _ftdi.SetDataCharacteristics(DATA_BITS_8, STOP_BITS_1, PARITY_NONE) != FTDI.FT_STATUS.FT_OK)
+                return UsbFtdiEnum.FTDI_FAILED;
             return UsbFtdiEnum.FTDI_OK;
         }
     }

@@ -71,6 +71,15 @@ namespace FTD2XX_NET
             }
         }
 
+        internal void Purge(bool toHost, bool fromHost)
+        {
+            lock (_lock)
+            {
+                if (toHost) _toHost.Clear();
+                if (fromHost) _fromHost.Clear();
+            }
+        }
+
         internal void ReceiveFromHost(byte[] data, int count)
         {
             lock (_lock)
