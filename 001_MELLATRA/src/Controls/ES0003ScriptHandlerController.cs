@@ -75,6 +75,7 @@ namespace MELLATRA.Controls
 
       public void ScriptTraceInfoUpdated(object o, EventArgs e)
       {
+         Model.HasTraces = _scriptHandler.HasTraceData;
       }
 
       /// <summary>
@@ -440,9 +441,10 @@ namespace MELLATRA.Controls
       {
          _recentScripts = new List<string>();
 
-         // The handler has to exist before its events are wired; Model is created last, so events
-         // raised during wiring would find it null.
-         _scriptHandler = new NorralinScriptHandler.ScriptHandler(_boardControl);
+         // The sheet's handler is the board's one, which a CBus reset also resets. It has to exist
+         // before its events are wired; Model is created last, so events raised during wiring would
+         // find it null.
+         _scriptHandler = _es0003Sheet.ES9400Controller;
          _scriptHandler.ScriptTraceInfoEvent += new EventHandler(ScriptTraceInfoUpdated);
          _scriptHandler.ScriptStatusInfoEvent += new EventHandler(ScriptStatusInfoUpdated);
          _scriptHandler.DisplayScriptDialogEvent += new EventHandler<ScriptDialogEventArgs>(DisplayScriptDialog);

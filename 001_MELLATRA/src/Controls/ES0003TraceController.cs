@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
+using Microsoft.Win32;
 
 using MELLATRA.Business;
 using MELLATRA.Business.Models;
@@ -24,6 +28,10 @@ namespace MELLATRA.Controls
       private PE0003Board _boardControl = null;
       private ObservableCollection<TraceModel> _traceRegisters;
       int _startAddress;
+      /// <summary>
+      /// The thread that made the controller, which owns the bound rows; reads post them there.
+      /// </summary>
+      private SynchronizationContext _synchronizationContext;
 
       #endregion
 
@@ -32,6 +40,7 @@ namespace MELLATRA.Controls
       public ES0003TraceController(PE0003Board boardControl)
       {
          _boardControl = boardControl;
+         _synchronizationContext = SynchronizationContext.Current;
          Initialize();
       }
 
@@ -148,6 +157,16 @@ namespace MELLATRA.Controls
 
       public void SaveTraceOperation(object obj)
       {
+         SaveFileDialog saveFileDialog = new SaveFileDialog();
+         saveFileDialog.Filter = "Text files (*.txt)|*.txt| All files (*.*)|*.*";
+         saveFileDialog.InitialDirectory = SettingsES0003.Default.WorkDirectory;
+         if (saveFileDialog.ShowDialog() == true)
+         {
+            string filename = saveFileDialog.FileName;
+            SettingsES0003.Default.WorkDirectory = Path.GetDirectoryName(filename);
+            TextFileManager.WriteFile(filename, TraceRegisters.Select(t => string.Join("\t",
+               t.Id, t.Timestamp, t.CBus, t.Device, t.Address, t.BytesPerAccess, t.Access, t.Data)).ToList());
+         }
       }
       #endregion
 
@@ -249,14 +268,33 @@ namespace MELLATRA.Controls
 
          List<TTraceData> traceData = new List<TTraceData>();
 
-         // The shown rows are cleared before reading, so a failed read leaves the table empty.
-         TraceRegisters.Clear();
-
          // Reads from the field, not the parameter; the callers pass the same value.
-         if (_boardControl.ReadTraceData(_startAddress,
-                                           (ushort)ES0003Constants.TRACEBLOCK_SIZE,
-                                           ref traceData,
-                                           ref actualDataSize) == false)
+         bool isRead = _boardControl.ReadTraceData(_startAddress,
+                                                   (ushort)ES0003Constants.TRACEBLOCK_SIZE,
+                                                   ref traceData,
+                                                   ref actualDataSize);
+
+         // The rows are replaced on their own thread; a failed read leaves the table empty.
+         _synchronizationContext.Post(o =>
+         {
+            TraceRegisters.Clear();
+            foreach (TTraceData t in traceData)
+            {
+               TraceRegisters.Add(new TraceModel
+               {
+                  Id = t.Id.ToString(),
+                  Timestamp = t.Timestamp.ToString(),
+                  CBus = t.CBus.ToString(),
+                  Device = t.Device.ToString(),
+                  Address = t.Address.ToString("X2"),
+                  BytesPerAccess = t.BytesPerAccess.ToString(),
+                  Access = t.IsWrite ? "W" : "R",
+                  Data = t.Data.ToString(t.BytesPerAccess == 1 ? "X2" : "X4")
+               });
+            }
+         }, null);
+
+         if (!isRead)
          {
             string text = "Error - Unable to communicate with PE0003 kit\n" +
                           "Check connections and restart the program";

@@ -82,7 +82,7 @@ namespace MELLATRA.Tools
 
             // Calculate number of packages
             int totalSize = binData.Length;
-            int npackages = totalSize / ES0003Constants.BIN_PACKAGE_SIZE + 1;
+            int npackages = (totalSize + ES0003Constants.BIN_PACKAGE_SIZE - 1) / ES0003Constants.BIN_PACKAGE_SIZE;
 
             // Send Header
             BinHeader header = new BinHeader((ushort)npackages);

@@ -9,13 +9,19 @@ namespace MELLATRA.Tools
     {
         public static MainWindow WindowOwner { get; set; }
 
+        /// <summary>
+        /// Worker threads call this too, so the dialog is shown on the window's thread.
+        /// </summary>
         public static bool? Show(MessageDialogModel model)
         {
-            BasicDialog modal = new BasicDialog();
-            modal.DataContext = model;
-            modal.Owner = WindowOwner;
-            bool? result = modal.ShowDialog();
-            return result;
+            return Application.Current.Dispatcher.Invoke(() =>
+            {
+                BasicDialog modal = new BasicDialog();
+                modal.DataContext = model;
+                modal.Owner = WindowOwner;
+                bool? result = modal.ShowDialog();
+                return result;
+            });
         }
     }
 }

@@ -14,6 +14,10 @@ namespace MELLATRA.UserControls.DialogControl
         public InfoDialog()
         {
             InitializeComponent();
+            Properties.SettingsES0003 settings = Properties.SettingsES0003.Default;
+            _softwareInfoLabel.Content = string.Format("{0} software {1}, ES9400 {2}", settings.ProjectName, settings.ES0003Version, settings.ES9400Version);
+            _firmwareInfoLabel.Content = string.Format("Firmware EF0003 {0}", settings.EF0003Version);
+            _copyrightInfoLabel.Content = string.Format("Copyright {0}", settings.CopyrightYear);
         }
 
         private void CloseButton_Click(object sender, RoutedEventArgs e)

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using MELLATRA.UserControls.DialogControl;
 
 namespace MELLATRA.UserControls.ToolBars
 {
@@ -14,6 +15,13 @@ namespace MELLATRA.UserControls.ToolBars
         public MainToolBarUserControl()
         {
             InitializeComponent();
+        }
+
+        private void InfoButton_Click(object sender, RoutedEventArgs e)
+        {
+            InfoDialog dialog = new InfoDialog();
+            dialog.Owner = Window.GetWindow(this);
+            dialog.ShowDialog();
         }
     }
 }

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace MELLATRA
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace MELLATRA.Tools
+{
+    public enum MessageDialogButtonEnum
+    {
+        OK
+    }
+}

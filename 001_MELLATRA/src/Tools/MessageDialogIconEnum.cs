@@ -1,0 +1,9 @@
+namespace MELLATRA.Tools
+{
+    public enum MessageDialogIconEnum
+    {
+        None,
+        Warning,
+        Error
+    }
+}
