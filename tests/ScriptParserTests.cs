@@ -41,8 +41,10 @@ namespace MELLATRA.Tests
                 "\tendif",
                 "\tif n < k",
                 "\t\tadd 1, n",
-                "\telse",
+                "\telseif n > k",
                 "\t\tcopy 0, n",
+                "\telse",
+                "\t\tcopy 1, n",
                 "\tendif",
                 "\twhile n < 5",
                 "\t\tadd 1, n",
@@ -61,21 +63,24 @@ namespace MELLATRA.Tests
             Assert.Equal(LabelTypeEnum.CONST, parser.LabelTable.Single(l => l.Name == "k").Type);
 
             var commands = parser.CommandTable;
-            Assert.Equal(new[] { 7, 0x16, 7, 0x14, 0x1a, 7, 0x19, 0x0b, 0x14, 0x0a, 0x19, 0x0b, 0x18, 0x14 },
+            Assert.Equal(new[] { 7, 0x16, 7, 0x14, 0x1a, 7, 0x19, 0x0b, 0x14, 0x1a, 0x0a, 0x14, 0x0a, 0x19, 0x0b, 0x18, 0x14 },
                          commands.Select(c => c.CommandCode));
-            // if: false goes to the elseif comparison; the jump ending the if branch and the failed
-            // elseif both go past endif
+            // if/elseif/endif: a failed if goes to the elseif comparison; the jump ending the if
+            // branch and a failed elseif both go past endif
             Assert.Equal(4, commands[1].Params[2].Value);
             Assert.Equal(6, commands[3].Params[0].Value);
             Assert.Equal(6, commands[4].Params[2].Value);
-            // if/else: false goes to the else body, the else jump past endif
+            // if/elseif/else/endif: the if branch ends at the else's jump, which goes past endif;
+            // a failed elseif goes to the else body
             Assert.Equal(9, commands[6].Params[2].Value);
-            Assert.Equal(10, commands[8].Params[0].Value);
+            Assert.Equal(11, commands[8].Params[0].Value);
+            Assert.Equal(12, commands[9].Params[2].Value);
+            Assert.Equal(13, commands[11].Params[0].Value);
             // while exits past endwhile, endwhile loops back to the body
-            Assert.Equal(13, commands[10].Params[2].Value);
-            Assert.Equal(11, commands[12].Params[2].Value);
+            Assert.Equal(16, commands[13].Params[2].Value);
+            Assert.Equal(14, commands[15].Params[2].Value);
             // jmp to the command label
-            Assert.Equal(0, commands[13].Params[0].Value);
+            Assert.Equal(0, commands[16].Params[0].Value);
         }
 
         [Fact]

@@ -942,6 +942,9 @@ namespace MELLATRA.NorralinScriptHandler
                         newParam.Value = idLineNumber + 1;
 
                         _commandTable[idLog].Params[2] = newParam;
+                        // An elseif before the else still holds the jump that ends the branch
+                        // before it; it goes to the else's jump, which ends at endif.
+                        if (lastParameter.Type == (ushort)0x1009) CloseElseIfJump(idLog, idLineNumber);
 
                         successfullyProcessed = true;
                         break;
@@ -1008,6 +1011,8 @@ namespace MELLATRA.NorralinScriptHandler
                         newParam.Value = idLineNumber + 1;
 
                         _commandTable[idLog].Params[2] = newParam;
+                        // Likewise an earlier elseif's jump goes to this elseif's jump.
+                        if (lastParameter.Type == (ushort)0x1009) CloseElseIfJump(idLog, idLineNumber);
 
                         successfullyProcessed = true;
                         break;
@@ -1102,33 +1107,8 @@ namespace MELLATRA.NorralinScriptHandler
                         newParam.Type = 0x07;
                         newParam.Value = idLineNumber;
 
-                        TCommand command1 = _commandTable[idLog];
-                        // The copy from ProcessElseIfCommand is expected directly before the
-                        // comparison, because both were appended while compiling the same elseif
-                        // line.
-                        TCommand command2 = _commandTable[idLog - 1];
-
                         _commandTable[idLog].Params[2] = newParam;
-
-                        _commandTable[idLog - 1].Params[0] = (TParameter)newParam.Clone();
-                        TParameter paramHold = new TParameter();
-
-                        paramHold.Type = 0x09;
-                        _commandTable[idLog - 1].Params[2] = paramHold;
-                        _commandTable[idLog - 1].Params[1] = (TParameter)_commandTable[idLog].Params[1].Clone();
-
-                        // Assigning the reference makes both entries share one UnresolvedLabel
-                        // object, so a later label patch reaches both.
-                        _commandTable[idLog - 1].UnresolvedLabel = _commandTable[idLog].UnresolvedLabel;
-
-                        // The copy keeps the number the two entries shared and the comparison
-                        // moves up by one. In the ProcessElseIfCommand example the copy stays at 2
-                        // and the comparison becomes 3, the target the if already holds.
-                        _commandTable[idLog].CommandNo = _commandTable[idLog].CommandNo + 1;
-
-                        TCommand command1b = _commandTable[idLog];
-                        TCommand command2b = _commandTable[idLog - 1];
-
+                        CloseElseIfJump(idLog, idLineNumber);
 
                         return true;
                     }
@@ -1139,6 +1119,34 @@ namespace MELLATRA.NorralinScriptHandler
 
 
             return false;
+        }
+
+        /// <summary>
+        /// Turns the copy that an elseif line appended just before its comparison (at idLog) into
+        /// a plain jump to target that ends the branch before the elseif.
+        /// </summary>
+        private void CloseElseIfJump(int idLog, int target)
+        {
+            TParameter newParam = new TParameter();
+            newParam.Type = 0x07;
+            newParam.Value = target;
+            // The copy from ProcessElseIfCommand is expected directly before the comparison,
+            // because both were appended while compiling the same elseif line.
+            _commandTable[idLog - 1].Params[0] = newParam;
+            TParameter paramHold = new TParameter();
+
+            paramHold.Type = 0x09;
+            _commandTable[idLog - 1].Params[2] = paramHold;
+            _commandTable[idLog - 1].Params[1] = (TParameter)_commandTable[idLog].Params[1].Clone();
+
+            // Assigning the reference makes both entries share one UnresolvedLabel
+            // object, so a later label patch reaches both.
+            _commandTable[idLog - 1].UnresolvedLabel = _commandTable[idLog].UnresolvedLabel;
+
+            // The copy keeps the number the two entries shared and the comparison
+            // moves up by one. In the ProcessElseIfCommand example the copy stays at 2
+            // and the comparison becomes 3, the target the if already holds.
+            _commandTable[idLog].CommandNo = _commandTable[idLog].CommandNo + 1;
         }
 
         /// <summary>
