@@ -27,11 +27,6 @@ namespace FTD2XX_NET
         private uint _baudRate;
         private byte _dataBits, _stopBits, _parity;
 
-        public bool IsOpen
-        {
-            get { return _device != null; }
-        }
-
         public FT_STATUS OpenByIndex(uint index)
         {
             // A single board can be attached, so only index 0 names a device.
