@@ -231,9 +231,9 @@ namespace MELLATRA.Controls
          {
             // Moves one block back and wraps. Worked example with a 0x100 buffer and 0x10 block:
             // 0x00 - 0x10 = -0x10, plus 0x100 gives 0xF0.
-            _startAddress -= ES0003Constants.TRACEBLOCK_SIZE;
+            StartAddress -= ES0003Constants.TRACEBLOCK_SIZE;
             if (_startAddress < 0) StartAddress += ES0003Constants.TRACEBUF_SIZE;
-            // Set through the property so the bound address display updates.
+            // The decrement above already went through the property, so the bound address display updates.
             StartAddress = _startAddress % ES0003Constants.TRACEBUF_SIZE;
             ReadData(_startAddress);
          }
