@@ -82,8 +82,8 @@ namespace MELLATRA.Tests
             _handler.LoadScript(ScriptParserTests.WriteScript("\tfoo 1", "\tadd 1"));
             _handler.RunScript();
 
-            Assert.Equal(new[] { "Number of errors 3", "line 1 - Wrong label ", "line 1 - Error parsing ",
-                                 "line 2 - Wrong number of parameters" }, Console());
+            Assert.Equal(new[] { "Number of errors 2", "line 1 - Wrong command ", "line 2 - Wrong number of parameters" },
+                         Console());
             Assert.Empty(_board.Frames);
             Assert.False(_handler.IsRunning);
         }
@@ -91,10 +91,11 @@ namespace MELLATRA.Tests
         [Fact]
         public void DisplayPacketsPrintTheirValueInThePlaceholderFormat()
         {
-            Run(new[] { "\tdisp \"a %d\"", "\tdisp \"b %5d\"", "\tdisp \"c %x\"" },
-                new byte[] { 126, 7, 0, 0x01, 0x2C }, new byte[] { 126, 7, 1, 0, 42 }, new byte[] { 126, 7, 2, 0, 255 });
+            Run(new[] { "\tdisp \"a %d\"", "\tdisp \"b %5d\"", "\tdisp \"c %x\"", "\tdisp \"d %.1f\"" },
+                new byte[] { 126, 7, 0, 0x01, 0x2C }, new byte[] { 126, 7, 1, 0, 42 }, new byte[] { 126, 7, 2, 0, 255 },
+                new byte[] { 126, 7, 3, 0, 12 });
 
-            Assert.Equal(new[] { "a 300", "b    42", "c ff", "Script finished" }, Console());
+            Assert.Equal(new[] { "a 300", "b    42", "c ff", "d 12", "Script finished" }, Console());
         }
 
         [Fact]
@@ -155,6 +156,18 @@ namespace MELLATRA.Tests
 
             Assert.Equal(new byte[] { 0xAB, 0x12, 0x34, 0xBE, 0xEF, 0x01, 0x02 }, System.IO.File.ReadAllBytes(file));
             Assert.Contains("Script finished", Console());
+        }
+
+        [Fact]
+        public void OpeningAWavFileForReadingTakesTheRateAndChannelsFromItsPacket()
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName() + ".wav");
+            System.IO.File.WriteAllBytes(file, new byte[44]);
+
+            Run(new[] { "\tfopenr \"" + file + "\", \"r\"", "\tdisp \"after\"" },
+                new byte[] { 126, 3, 0, 0x00, 0xAC, 0x44, 1 }, new byte[] { 126, 7, 2, 0, 0 });
+
+            Assert.Equal(new[] { "after", "Script finished" }, Console());
         }
     }
 }

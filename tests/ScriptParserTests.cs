@@ -84,6 +84,18 @@ namespace MELLATRA.Tests
         }
 
         [Fact]
+        public void ACloneKeepsTheCommandsIndexValues()
+        {
+            var command = new TCommand();
+            command.Index[1] = 5;
+
+            var copy = (TCommand)command.Clone();
+
+            Assert.Equal(command.Index, copy.Index);
+            Assert.NotSame(command.Index, copy.Index);
+        }
+
+        [Fact]
         public void ReportsEachMistakeWithItsKindAndLine()
         {
             ScriptParser parser = Compile(

@@ -118,7 +118,7 @@ namespace MELLATRA.NorralinScriptHandler
         /// true.
         /// </summary>
         private string                      _dialogResponseText;
-        private bool                        _dialogResponseProcessed;
+        private volatile bool               _dialogResponseProcessed;
         private bool                        _dialogYesButtonClicked;
 
 
@@ -1065,7 +1065,7 @@ namespace MELLATRA.NorralinScriptHandler
         private void InitScriptMessages()
         {
             _scriptMessages = new Dictionary<int, int>();
-            _scriptMessages[(int)ScriptParserTables.CMDASCISCRIPTMSG.MSGFILEOPENR]  = 2;
+            _scriptMessages[(int)ScriptParserTables.CMDASCISCRIPTMSG.MSGFILEOPENR]  = 5;
             _scriptMessages[(int)ScriptParserTables.CMDASCISCRIPTMSG.MSGFILEOPENW]  = 5;
             _scriptMessages[(int)CommandSentToPE0003.MSGFILECLOSE]      = 0;
             _scriptMessages[(int)CommandSentToPE0003.MSGCLEARDISPLAY]   = 0;
@@ -1232,10 +1232,11 @@ namespace MELLATRA.NorralinScriptHandler
         }
 
         /// <summary>
-        /// Builds a format item from what lies between '%' and the type letter: a leading '+' or
-        /// '-' goes into the alignment, the first run starting at a nonzero digit becomes the
-        /// width, and the letter follows ':'. The item index is always 0. Examples: "%5d" gives
-        /// "{0,5:d}", "%-5d" gives "{0,-5:d}", "%d" gives "{0}" and "%b" gives "{0:16}".
+        /// Builds a format item from what lies between '%' and the type letter: the first run
+        /// starting at a nonzero digit becomes the width, a leading '-' goes into its alignment,
+        /// and the letter follows ':'. The item index is always 0. Examples: "%5d" gives
+        /// "{0,5:d}", "%-5d" gives "{0,-5:d}", "%+d" gives "{0:d}", "%d" gives "{0}" and "%b"
+        /// gives "{0:16}".
         /// </summary>
         private string PlaceHolderConversion(string str, char placeHolder, int csharpPlaceHolderOrder)
         {
@@ -1328,10 +1329,11 @@ namespace MELLATRA.NorralinScriptHandler
             if ((hasSign | hasPrecedingZero | hasPreceding | hasProductingZero))
             {
 
-                csharpPlaceHolder += ",";
+                // Only a width makes an alignment part; .NET takes no '+' there.
+                if (hasPreceding) csharpPlaceHolder += ",";
 
                 // parction
-                if (hasSign)
+                if (hasSign && hasPreceding && signType == '-')
                 {
                     csharpPlaceHolder += signType.ToString();
                 }
@@ -1347,7 +1349,7 @@ namespace MELLATRA.NorralinScriptHandler
                 }
                 else
                 {
-                    csharpPlaceHolder += placeHolder.ToString();
+                    csharpPlaceHolder += ":" + placeHolder.ToString();
                 }
 
                 
@@ -1751,10 +1753,10 @@ namespace MELLATRA.NorralinScriptHandler
         {
             // Releases the reading thread waiting in a dialog handler and may be called from any
             // thread. The text matters only for entry dialogs, where it is parsed as a 16-bit
-            // number.
-            _dialogResponseProcessed    = true;
+            // number. The flag is set last, so the waiting thread reads this answer.
             _dialogResponseText         = e.Text;
             _dialogYesButtonClicked     = e.YesClicked;
+            _dialogResponseProcessed    = true;
         }
 
 

@@ -480,7 +480,8 @@ namespace MELLATRA.NorralinScriptHandler
                         if (!BresultValidate)
                         {
                             RegisterWordError(words[0], line, lineNumber, ScriptErrorTypeEnum.WRONG_COMMAND);
-                            breakWhile = true;
+                            // With no definition the line has nothing more to check or append.
+                            return;
                         }
                         else
                         {
@@ -523,8 +524,9 @@ namespace MELLATRA.NorralinScriptHandler
                             // else
                             if (newCommand.CommandCode == 0x1008)
                             {
-                                // The else helper appends the command and advances the counter
-                                // itself, so control returns without reaching the common append.
+                                // On success the else helper appends the command and advances the
+                                // counter itself, so control returns without reaching the common
+                                // append.
                                 bool proccessed = ProcessElseCommand(newCommand, line, lineNumber);
                                 if (!proccessed)
                                 {
@@ -969,7 +971,8 @@ namespace MELLATRA.NorralinScriptHandler
 
             }
 
-            _commandTable.Add(newCommand);
+            // Without an open if the line is left to RegisterCommand, which appends it once.
+            if (successfullyProcessed) _commandTable.Add(newCommand);
 
             return successfullyProcessed;
         }
@@ -1037,9 +1040,10 @@ namespace MELLATRA.NorralinScriptHandler
             }
 
             // The copy is appended rather than newCommand, because newCommand is still being
-            // filled in and is appended separately at the end of RegisterCommand.
+            // filled in and is appended separately at the end of RegisterCommand; without an open
+            // if there is no copy.
             TCommand newCommand2 = (TCommand)newCommand.Clone();
-            _commandTable.Add(newCommand2);
+            if (successfullyProcessed) _commandTable.Add(newCommand2);
 
             return successfullyProcessed;
         }
@@ -1934,12 +1938,13 @@ namespace MELLATRA.NorralinScriptHandler
                 {
                     case 0: // Validate label name
                         // Every character must be a letter, digit or underscore, so a trailing
-                        // colon or other mark makes the name invalid.
+                        // colon or other mark makes the name invalid. An invalid or used name
+                        // adds no label.
                         BresultValidate = ValidateLabel(words[wordNo]);
                         if (!BresultValidate)
                         {
                             RegisterWordError(words[0], line, lineNumber, ScriptErrorTypeEnum.WRONG_LABEL);
-                            breakWhile = true;
+                            return;
                         }
                         else
                         {
@@ -1949,7 +1954,7 @@ namespace MELLATRA.NorralinScriptHandler
                             if (!BresultValidate)
                             {
                                 RegisterWordError(words[0], line, lineNumber, ScriptErrorTypeEnum.DUPLICATE_LABEL);
-                                breakWhile = true;
+                                return;
                             }
                             else
                             {

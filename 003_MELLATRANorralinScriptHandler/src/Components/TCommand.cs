@@ -56,6 +56,7 @@ namespace MELLATRA.NorralinScriptHandler.Components
             command.UnresolvedIndexLabel = idxArray;
             var refArray = (string[])UnresolvedLabel.Clone();
             command.UnresolvedLabel = refArray;
+            command.Index = (int[])Index.Clone();
             return command;
         }
 

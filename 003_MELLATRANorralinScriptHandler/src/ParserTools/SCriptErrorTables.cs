@@ -43,7 +43,7 @@ namespace MELLATRA.NorralinScriptHandler.ParserTools
             _errors = new Dictionary<ScriptErrorTypeEnum, string>();
             _errors[ScriptErrorTypeEnum.WRONG_LABEL]                    = "line {0} - Wrong label";
             _errors[ScriptErrorTypeEnum.DUPLICATE_LABEL]                = "line {0} - Duplicated label ";
-            _errors[ScriptErrorTypeEnum.WRONG_COMMAND]                  = "line {0} - Wrong label ";
+            _errors[ScriptErrorTypeEnum.WRONG_COMMAND]                  = "line {0} - Wrong command ";
             _errors[ScriptErrorTypeEnum.WRONG_NUMERIC_VALUE]            = "line {0} - Wrong value ";
             _errors[ScriptErrorTypeEnum.UNKNOWN_EXCEED_NUM_PARAMS]      = "line {0} - Wrong number of parameters";
             _errors[ScriptErrorTypeEnum.EXCEDEED_MAX_NUM_PARAMS]        = "line {0} - Wrong number of parameters";
