@@ -482,6 +482,7 @@ namespace MELLATRA.Controls
 
         private void SaveRegistersFileOperation()
         {
+            bool isSaved = true;
             try
             {
                 List<String> lines = CSVSerialiser.Serialize(_controlRegisters.ToList());
@@ -491,12 +492,17 @@ namespace MELLATRA.Controls
                 {
                     if (lines.Count > 0)
                     {
-                        TextFileManager.WriteFile(_filename, lines);
+                        isSaved = TextFileManager.WriteFile(_filename, lines);
                     }
                 }
             }
             catch (Exception)
             {
+                isSaved = false;
+            }
+            if (!isSaved)
+            {
+                MessageDialogManager.Show(new MessageDialogModel { Title = "Store Registers", Text = String.Format("Error - Unable to write file {0}", _filename), IconType = MessageDialogIconEnum.Error, ButtonType = MessageDialogButtonEnum.OK });
             }
         }
 
@@ -590,6 +596,7 @@ namespace MELLATRA.Controls
 
                 if (!flag)
                 {
+                    MessageDialogManager.Show(new MessageDialogModel { Title = "CBus Error", Text = "Error - Unable to communicate with PE0003 kit\nCheck connections and restart the program", IconType = MessageDialogIconEnum.Error, ButtonType = MessageDialogButtonEnum.OK });
                 }
             }
             catch (Exception)
@@ -623,6 +630,7 @@ namespace MELLATRA.Controls
 
                 if (!flag)
                 {
+                    MessageDialogManager.Show(new MessageDialogModel { Title = "CBus Error", Text = "Error - Unable to communicate with PE0003 kit\nCheck connections and restart the program", IconType = MessageDialogIconEnum.Error, ButtonType = MessageDialogButtonEnum.OK });
                 }
                 // The value is shown even when the board call reports failure. In that case it is
                 // the formatted initial zero, either "00" or "0000".
@@ -695,11 +703,12 @@ namespace MELLATRA.Controls
 
         /// <summary>
         /// Runs on the UI thread. Index i is the step's position when it ran, so reordering the
-        /// list during a run would update a different item.
+        /// list during a run would update a different item; in a list cleared or shortened since,
+        /// there may be no item at i, and nothing is updated.
         /// </summary>
         public void UpdateRegister(int i, CBusControlRegisterModel reg)
         {
-            _controlRegisters[i].Data = reg.Data;
+            if (i < _controlRegisters.Count) _controlRegisters[i].Data = reg.Data;
         }
 
         /// <summary>

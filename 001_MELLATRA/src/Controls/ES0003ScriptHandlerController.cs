@@ -13,6 +13,7 @@ using MELLATRA.Common.Helpers;
 using MELLATRA.Business;
 using MELLATRA.Models;
 using MELLATRA.Properties;
+using MELLATRA.Tools;
 using MELLATRA.UserControls.DialogControl;
 using MELLATRA.UserControls.OtherControls;
 using MELLATRA.Util;
@@ -320,18 +321,23 @@ namespace MELLATRA.Controls
          saveFileDialog.InitialDirectory = path;
          if (saveFileDialog.ShowDialog(_window) == true)
          {
+            bool isSaved = false;
             try
             {
                string filename = saveFileDialog.FileName;
 
                // The chosen folder is stored before the file is written, so it is kept even if the
-               // write fails and the exception is swallowed.
+               // write fails.
                SettingsES0003.Default.WorkDirectory = Path.GetDirectoryName(filename);
 
-               TextFileManager.WriteFile(filename, Model.ConsoleLines.ToList());
+               isSaved = TextFileManager.WriteFile(filename, Model.ConsoleLines.ToList());
             }
             catch (Exception)
             { }
+            if (!isSaved)
+            {
+               MessageDialogManager.Show(new MessageDialogModel { Title = "Save Results", Text = String.Format("Error - Unable to write file {0}", saveFileDialog.FileName), IconType = MessageDialogIconEnum.Error, ButtonType = MessageDialogButtonEnum.OK });
+            }
          }
       }
 

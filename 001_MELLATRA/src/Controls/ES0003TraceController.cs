@@ -164,8 +164,11 @@ namespace MELLATRA.Controls
          {
             string filename = saveFileDialog.FileName;
             SettingsES0003.Default.WorkDirectory = Path.GetDirectoryName(filename);
-            TextFileManager.WriteFile(filename, TraceRegisters.Select(t => string.Join("\t",
-               t.Id, t.Timestamp, t.CBus, t.Device, t.Address, t.BytesPerAccess, t.Access, t.Data)).ToList());
+            if (!TextFileManager.WriteFile(filename, TraceRegisters.Select(t => string.Join("\t",
+               t.Id, t.Timestamp, t.CBus, t.Device, t.Address, t.BytesPerAccess, t.Access, t.Data)).ToList()))
+            {
+               MessageDialogManager.Show(new MessageDialogModel { Title = "Save Trace", Text = string.Format("Error - Unable to write file {0}", filename), IconType = MessageDialogIconEnum.Error, ButtonType = MessageDialogButtonEnum.OK });
+            }
          }
       }
       #endregion

@@ -57,7 +57,12 @@ namespace MELLATRA.Tools
         public void Run(string filename)
         {
             _filename = filename;
-            DownloadFirmware();
+            // A download that stops early still closes its progress bar and ends its run.
+            if (DownloadFirmware() == false)
+            {
+                LaunchDestroyProgressBar();
+                _isRunning = false;
+            }
         }
         
         public bool DownloadFirmware()
@@ -86,7 +91,10 @@ namespace MELLATRA.Tools
 
             // Send Header
             BinHeader header = new BinHeader((ushort)npackages);
-            SendHeader(header);
+            if (SendHeader(header) == false)
+            {
+                return false;
+            }
 
             // variables
             int nStepProgress = 100 / ES0003Constants.PROGRESSBAR_STEP_SIZE;
@@ -97,7 +105,7 @@ namespace MELLATRA.Tools
             int currentPacket = 0;
             UInt32 nbyteTransfered = 0;
 
-            while (totalSize > 0)
+            while (totalSize >= size)
             {
                 // Setup data buffer
                 Array.Copy(binData, currentPackage * size, dataBuffer, 0, size);
@@ -135,6 +143,10 @@ namespace MELLATRA.Tools
             {
                 Array.Copy(binData, currentPackage * size, dataBuffer, 0, binData.Length - (currentPackage * size));
                 FTD2XX_NET.FTDI.FT_STATUS ftStatus = _usb.Write(dataBuffer, size, ref nbyteTransfered);
+                if (ftStatus != FTD2XX_NET.FTDI.FT_STATUS.FT_OK)
+                {
+                    return false;
+                }
             }
 
             // complete progress bar
@@ -195,7 +207,7 @@ namespace MELLATRA.Tools
             }
         }
 
-        private void SendHeader(BinHeader header)
+        private bool SendHeader(BinHeader header)
         {
             byte[] headersize = new byte[16];
 
@@ -219,8 +231,9 @@ namespace MELLATRA.Tools
             FTD2XX_NET.FTDI.FT_STATUS ftStatus = _usb.Write(headersize, 16, ref nbyteTransfered);
             if (ftStatus != FTD2XX_NET.FTDI.FT_STATUS.FT_OK)
             {
-                return;
+                return false;
             }
+            return true;
         }
 
         #region SYNCHRO
