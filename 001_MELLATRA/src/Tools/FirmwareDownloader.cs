@@ -136,7 +136,6 @@ namespace MELLATRA.Tools
                 }
 
                 currentPackage++;
-                if (totalSize < size) break;
             }
 
             if (totalSize > 0)
