@@ -1091,9 +1091,9 @@ namespace MELLATRA.NorralinScriptHandler
         /// </summary>
         private string GetScriptString(int stringNo)
         {
-            TString tstrr = _parser.StringTable.FirstOrDefault(o => o.StringNo == stringNo);
-            if (tstrr != null)
-                return tstrr.Value;
+            TString scriptString = _parser.StringTable.FirstOrDefault(o => o.StringNo == stringNo);
+            if (scriptString != null)
+                return scriptString.Value;
 
             return "";
         }
@@ -1169,8 +1169,8 @@ namespace MELLATRA.NorralinScriptHandler
                         // previous character
                         if (index > 0)
                         {
-                            char ismoreC = str[index - 1];
-                            if (ismoreC == '\\')
+                            char previousChar = str[index - 1];
+                            if (previousChar == '\\')
                             {
                                 // escaped, not a placeholder
                             }
@@ -1246,14 +1246,12 @@ namespace MELLATRA.NorralinScriptHandler
 
             char        signType        = ' ';
             string      precedingStr    = "";
-            string      productingStr   = "";
-            int         precedingValue  = 0;
-            int         productingValue = 0;
+            string      precisionStr    = "";
 
             bool        hasSign         = false;
             bool        hasPrecedingZero= false;
             bool        hasPreceding    = false;
-            bool        hasProductingZero = false;
+            bool        hasPrecision    = false;
             
 
             // x.x - only single value of actual data
@@ -1284,7 +1282,7 @@ namespace MELLATRA.NorralinScriptHandler
                 // procesing .xx
                 if (c=='.')
                 {
-                    hasProductingZero = true;
+                    hasPrecision = true;
                     index++;
                     continue;
                 }
@@ -1292,8 +1290,8 @@ namespace MELLATRA.NorralinScriptHandler
 
 
                 //
-                // processing hasProductingZero and othe rbyte
-                if (!hasProductingZero)
+                // processing hasPrecision and other bytes
+                if (!hasPrecision)
                 {
                     if (hasPreceding)
                     {
@@ -1313,7 +1311,7 @@ namespace MELLATRA.NorralinScriptHandler
                 }
                 else
                 {
-                    productingStr               += c.ToString();
+                    precisionStr                += c.ToString();
                 }
 
                 index++;
@@ -1326,7 +1324,7 @@ namespace MELLATRA.NorralinScriptHandler
           
 
             // format
-            if ((hasSign | hasPrecedingZero | hasPreceding | hasProductingZero))
+            if ((hasSign | hasPrecedingZero | hasPreceding | hasPrecision))
             {
 
                 // Only a width makes an alignment part; .NET takes no '+' there.

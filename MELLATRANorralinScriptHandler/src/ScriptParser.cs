@@ -2598,8 +2598,8 @@ namespace MELLATRA.NorralinScriptHandler
         {
             command = command.ToLower();
 
-            bool delresult = _parserTables.Commands.ContainsKey(command);
-            if (delresult)
+            bool exists = _parserTables.Commands.ContainsKey(command);
+            if (exists)
                 return true;
 
             return false;

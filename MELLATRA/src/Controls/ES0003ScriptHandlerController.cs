@@ -127,7 +127,7 @@ namespace MELLATRA.Controls
 
                   // A plain message always replies "1" with false, whatever the user did, only to
                   // release the waiting script.
-                  SendSDialogScriptResponsevent("1", false);
+                  SendScriptDialogResponseEvent("1", false);
                }), null);
          }
 
@@ -155,7 +155,7 @@ namespace MELLATRA.Controls
                   }
 
                   // Yes gives "1" with true; No or closing the window gives "1" with false.
-                  SendSDialogScriptResponsevent("1", result);
+                  SendScriptDialogResponseEvent("1", result);
                }), null);
          }
 
@@ -183,7 +183,7 @@ namespace MELLATRA.Controls
                      result = true;
                   }
 
-                  SendSDialogScriptResponsevent(model.InputText, result);
+                  SendScriptDialogResponseEvent(model.InputText, result);
                }), null);
          }
       }
@@ -192,7 +192,7 @@ namespace MELLATRA.Controls
       /// Without a subscriber the response is dropped; InitComponents subscribes the handler's
       /// DialogResponseHandler.
       /// </summary>
-      private void SendSDialogScriptResponsevent(string text, bool yesClicked)
+      private void SendScriptDialogResponseEvent(string text, bool yesClicked)
       {
          if (ScriptDialogResponseEvent != null) ScriptDialogResponseEvent(this, new ScriptDialogResponseEventArgs(text, yesClicked));
       }

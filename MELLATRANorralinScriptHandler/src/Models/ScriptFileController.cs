@@ -119,7 +119,7 @@ namespace MELLATRA.NorralinScriptHandler.Models
 
         /// <summary>Encode data and write to output file</summary>
         /// <remarks>Only bin files supported</remarks>
-        public void Write(ushort data, byte syze)
+        public void Write(ushort data, byte size)
         {
             // Writes are silently ignored when the controller is not in write mode or Open has not
             // created the output stream.
@@ -129,7 +129,7 @@ namespace MELLATRA.NorralinScriptHandler.Models
             {
                 // Big-endian like the rest of the protocol: a 2-byte value sends its high byte
                 // first, a 1-byte value only its low byte.
-                if (syze == 2) _writeFile.WriteByte((byte)(data >> 8));
+                if (size == 2) _writeFile.WriteByte((byte)(data >> 8));
                 _writeFile.WriteByte((byte)data);
             }
         }
