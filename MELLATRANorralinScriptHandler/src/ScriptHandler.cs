@@ -712,13 +712,13 @@ namespace MELLATRA.NorralinScriptHandler
                 ushort[] tempPacket         = new ushort[6];
                 if (_dialogYesButtonClicked)
                 {
-                    tempPacket[0]           = (ushort)1;
-                    tempPacket[1]           = (ushort)0;
+                    tempPacket[0]           = 1;
+                    tempPacket[1]           = 0;
                 }
                 else
                 {
-                    tempPacket[0]           = (ushort)0;
-                    tempPacket[1]           = (ushort)0;
+                    tempPacket[0]           = 0;
+                    tempPacket[1]           = 0;
                 }
 
                 if (!WriteCommandToUSBPort((byte)CommandSentToPE0003.MSGRESUME, tempPacket, 6))
@@ -775,8 +775,8 @@ namespace MELLATRA.NorralinScriptHandler
                 }
                 else
                 {
-                    tempPacket[0] = (ushort)0;
-                    tempPacket[1] = (ushort)0;
+                    tempPacket[0] = 0;
+                    tempPacket[1] = 0;
                 }
 
 
@@ -1240,7 +1240,7 @@ namespace MELLATRA.NorralinScriptHandler
         /// </summary>
         private string PlaceHolderConversion(string str, char placeHolder, int csharpPlaceHolderOrder)
         {
-            string      numberStr       = (string)str.Clone();
+            string      numberStr       = str;
             numberStr = numberStr.Trim('%');
             numberStr = numberStr.Trim(placeHolder);
 

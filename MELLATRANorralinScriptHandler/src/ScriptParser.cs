@@ -588,7 +588,7 @@ namespace MELLATRA.NorralinScriptHandler
                         {
 
                             // jmpc
-                            if (newCommand.CommandCode == (ushort)0x14 && newCommand.Name == "jmpc")
+                            if (newCommand.CommandCode == 0x14 && newCommand.Name == "jmpc")
                             {
                                 // In jmpc a = b target, word 2 is the operator: the helper sets
                                 // the compare code and a type 0x14 marker in slot 2, and the break
@@ -681,7 +681,7 @@ namespace MELLATRA.NorralinScriptHandler
                             // while comes in two shapes: with an operator (more than two words) it
                             // is handled at word 2 like if; with a single operand it is handled at
                             // word 1.
-                            if (newCommand.CommandCode == (ushort)0x1002)
+                            if (newCommand.CommandCode == 0x1002)
                             {
                                 if (words.Length > 2 && wordNo == 2)
                                 {
@@ -934,7 +934,7 @@ namespace MELLATRA.NorralinScriptHandler
                 TParameter lastParameter = _commandTable[idLog].Params[2];
                 if (lastParameter != null)
                 {
-                    if (lastParameter.Type == (ushort)0x1000 || lastParameter.Type == (ushort)0x1009) // if flag or else if
+                    if (lastParameter.Type == 0x1000 || lastParameter.Type == 0x1009) // if flag or else if
                     {
                         // Set the adress of the if or else if line before the else sentence into the parameter
                         // value
@@ -946,7 +946,7 @@ namespace MELLATRA.NorralinScriptHandler
                         _commandTable[idLog].Params[2] = newParam;
                         // An elseif before the else still holds the jump that ends the branch
                         // before it; it goes to the else's jump, which ends at endif.
-                        if (lastParameter.Type == (ushort)0x1009) CloseElseIfJump(idLog, idLineNumber);
+                        if (lastParameter.Type == 0x1009) CloseElseIfJump(idLog, idLineNumber);
 
                         successfullyProcessed = true;
                         break;
@@ -1005,7 +1005,7 @@ namespace MELLATRA.NorralinScriptHandler
                 TParameter lastParameter = _commandTable[idLog].Params[2];
                 if (lastParameter != null)
                 {
-                    if (lastParameter.Type == (ushort)0x1000 || lastParameter.Type == (ushort)0x1009) // if flag or else if
+                    if (lastParameter.Type == 0x1000 || lastParameter.Type == 0x1009) // if flag or else if
                     {
                         // Set the adress of the if or else if line before the else sentence into the parameter
                         // value
@@ -1015,7 +1015,7 @@ namespace MELLATRA.NorralinScriptHandler
 
                         _commandTable[idLog].Params[2] = newParam;
                         // Likewise an earlier elseif's jump goes to this elseif's jump.
-                        if (lastParameter.Type == (ushort)0x1009) CloseElseIfJump(idLog, idLineNumber);
+                        if (lastParameter.Type == 0x1009) CloseElseIfJump(idLog, idLineNumber);
 
                         successfullyProcessed = true;
                         break;
@@ -1075,7 +1075,7 @@ namespace MELLATRA.NorralinScriptHandler
                 TParameter lastParameter = _commandTable[idLog].Params[2];
                 if (lastParameter != null)
                 {
-                    if (lastParameter.Type == (ushort)0x1000)       // IF COMMAND LOGIC
+                    if (lastParameter.Type == 0x1000)       // IF COMMAND LOGIC
                     {
                         // Set the adress of the endif line into the parameter
                         // value
@@ -1090,7 +1090,7 @@ namespace MELLATRA.NorralinScriptHandler
 
                         return true;
                     }
-                    if (lastParameter.Type == (ushort)0x1008)       // ELSE COMMAND LOGIC
+                    if (lastParameter.Type == 0x1008)       // ELSE COMMAND LOGIC
                     {
                         // Set the adress of the endif line into the parameter
                         // value
@@ -1103,7 +1103,7 @@ namespace MELLATRA.NorralinScriptHandler
 
                         return true;
                     }
-                    if (lastParameter.Type == (ushort)0x1009)       // ELSEIF COMMAND LOGIC
+                    if (lastParameter.Type == 0x1009)       // ELSEIF COMMAND LOGIC
                     {
                         // Set the adress of the endif line into the parameter
                         // value
@@ -1180,7 +1180,7 @@ namespace MELLATRA.NorralinScriptHandler
                 TParameter lastParameter = _commandTable[idLog].Params[2];
                 if (lastParameter != null)
                 {
-                    if (lastParameter.Type == (ushort)0x1002)
+                    if (lastParameter.Type == 0x1002)
                     {
                         // Set the address after the endwhile line into the parameter
                         // value
@@ -2470,8 +2470,7 @@ namespace MELLATRA.NorralinScriptHandler
 
                 try
                 {
-                    ushort Result = Convert.ToUInt16(value, 16);
-                    valout = Result;
+                    valout = Convert.ToUInt16(value, 16);
                     return true;
                 }
                 catch (Exception)
@@ -2569,7 +2568,7 @@ namespace MELLATRA.NorralinScriptHandler
 
                 try
                 {
-                    ushort resultvalue = Convert.ToUInt16(value, 16);
+                    Convert.ToUInt16(value, 16);
                     return true;
                 }
                 catch (Exception)

@@ -222,10 +222,10 @@ namespace MELLATRA.Tools
             headersize[10] = (byte)((header.Hash_value2 >> 16) & 0xFF);
             headersize[9] = (byte)((header.Hash_value2 >> 8) & 0xFF);
             headersize[8] = (byte)(header.Hash_value2 & 0xFF);
-            headersize[12] = (byte)(0xFF);
-            headersize[13] = (byte)(0xFF);
-            headersize[14] = (byte)(0xFF);
-            headersize[15] = (byte)(0xFF);
+            headersize[12] = 0xFF;
+            headersize[13] = 0xFF;
+            headersize[14] = 0xFF;
+            headersize[15] = 0xFF;
             UInt32 nbyteTransfered = 0;
             FTD2XX_NET.FTDI.FT_STATUS ftStatus = _usb.Write(headersize, 16, ref nbyteTransfered);
             if (ftStatus != FTD2XX_NET.FTDI.FT_STATUS.FT_OK)
@@ -269,7 +269,7 @@ namespace MELLATRA.Tools
             synchronizationContext.Post(new SendOrPostCallback(o =>
             {
                 SetProgressBar((int)o);
-            }), (object)val);
+            }), val);
         }
 
         private void LaunchDestroyProgressBar()
@@ -307,7 +307,7 @@ namespace MELLATRA.Tools
         public void SetProgressBar(int val)
         {
             if (val > 100) val = 100;
-            double v = (double)val;
+            double v = val;
             _progressDialog.Value = v;
         }
 

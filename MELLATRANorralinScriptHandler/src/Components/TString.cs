@@ -12,10 +12,7 @@ namespace MELLATRA.NorralinScriptHandler.Components
 
         public override string ToString()
         {
-            string s;
-            var value = Value;
-            s = $"{StringNo,4:x} {value}";
-            return s;
+            return $"{StringNo,4:x} {Value}";
         }
     }
 }
